@@ -100,7 +100,11 @@ namespace tax
             T result;
             try
             {
-                result = action(tmpPrivateKey);
+                // the tax service is one instance for all requests: one client at a time initializes and uses it
+                lock (TaxApiService.Instance)
+                {
+                    result = action(tmpPrivateKey);
+                }
             }
             finally
             {

@@ -14,7 +14,7 @@ namespace tax
                 UrlReservations = new UrlReservations() { CreateAutomatically = true }
             };
 
-            using (var host = new NancyHost(new Uri(uri)))
+            using (var host = new NancyHost(config, new Uri(uri)))
             {
                 host.Start();
                 Console.WriteLine("Nancy now listening - navigating to " +uri+". Press enter to stop");

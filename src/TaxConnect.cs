@@ -53,6 +53,7 @@ namespace Tax
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -60,10 +61,13 @@ namespace Tax
         {
             try
             {
-                init(clientId, privateKeyPath);
-                var query1 = new UidAndFiscalId(uid, clientId);
-                var result1 = TaxApiService.Instance.TaxApis.InquiryByUidAndFiscalId(new List<UidAndFiscalId>() { query1 });
-                return result1;
+                lock (TaxApiService.Instance)
+                {
+                    init(clientId, privateKeyPath);
+                    var query1 = new UidAndFiscalId(uid, clientId);
+                    var result1 = TaxApiService.Instance.TaxApis.InquiryByUidAndFiscalId(new List<UidAndFiscalId>() { query1 });
+                    return result1;
+                }
             }
             catch (Exception ex)
             {
@@ -75,9 +79,12 @@ namespace Tax
         {
             try
             {
-                init(clientId, privateKeyPath);
-                var result2 = TaxApiService.Instance.TaxApis.InquiryByReferenceId(new List<string>() { Refrencenumber });
-                return result2;
+                lock (TaxApiService.Instance)
+                {
+                    init(clientId, privateKeyPath);
+                    var result2 = TaxApiService.Instance.TaxApis.InquiryByReferenceId(new List<string>() { Refrencenumber });
+                    return result2;
+                }
             }
             catch (Exception ex)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
@@ -36,11 +37,11 @@ namespace Tax.Tests
             return client.PostAsync(BaseUri + route, content).Result.Content.ReadAsStringAsync().Result;
         }
 
-        private string Upload(string privateKey, long? indatim)
+        private string Upload(string privateKey, long? indatim, string clientId = ClientId)
         {
             var header = new { Indatim = indatim, Tprdis = 1000, Tbill = 1100 };
             var invoices = new[] { new { Sstid = "2720000114542", Am = 1, Fee = 1000, Vam = 100 } };
-            return Post("upload-tax", new { ClientId, PrivateKey = privateKey, Header = header, Invoices = invoices });
+            return Post("upload-tax", new { ClientId = clientId, PrivateKey = privateKey, Header = header, Invoices = invoices });
         }
 
         private JObject Upload()
@@ -57,6 +58,17 @@ namespace Tax.Tests
             Assert.StartsWith(ClientId, (string)reply["Taxid"]);
             Assert.NotEmpty((string)reply["Uid"]);
             Assert.NotEmpty((string)reply["ReferenceNumber"]);
+        }
+
+        [Fact]
+        public void UploadTax_FromTwoClientsAtOnce_SendsEachWithItsOwnClient()
+        {
+            var indatim = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+
+            var replies = Enumerable.Range(0, 40).AsParallel().WithDegreeOfParallelism(8)
+                .Select(i => Upload(PrivateKey, indatim, i % 2 == 0 ? ClientId : "D4E5F6")).ToList();
+
+            Assert.All(replies, reply => Assert.Null((string)JObject.Parse(reply)["ErrorCode"]));
         }
 
         [Fact]

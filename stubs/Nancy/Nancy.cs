@@ -84,6 +84,11 @@ namespace Nancy.Hosting.Self
             basePath = baseUri.AbsolutePath.TrimEnd('/');
         }
 
+        // URL reservations belong to Windows' HTTP.sys; the HttpListener here needs none, so the configuration asks nothing of it.
+        public NancyHost(HostConfiguration configuration, Uri baseUri) : this(baseUri)
+        {
+        }
+
         public void Start()
         {
             modules = FindModules();
