@@ -41,20 +41,13 @@ namespace Tax
 
         public static void init(string clientId, string privateKeyPath)
         {
-            try
-            {
-                TaxApiService.Instance.Init(clientId,
-                    new Pkcs8SignatoryConfig(privateKeyPath),
-                    new NormalProperties(ClientType.Taxpayer, ""),
-                    "https://tp.tax.gov.ir/req/api/");
+            TaxApiService.Instance.Init(clientId,
+                new Pkcs8SignatoryConfig(privateKeyPath),
+                new NormalProperties(ClientType.Taxpayer, ""),
+                "https://tp.tax.gov.ir/req/api/");
 
-                var server = TaxApiService.Instance.TaxApis.GetServerInformation();
-                TaxApiService.Instance.TaxApis.RequestToken();
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            TaxApiService.Instance.TaxApis.GetServerInformation();
+            TaxApiService.Instance.TaxApis.RequestToken();
         }
 
         public static List<InquiryResultModel>? InquiryByUid(string clientId, string privateKeyPath, string uid)
